@@ -304,13 +304,18 @@ namespace SpacesRssHelper
                                     break;
                             }
                         }
-                        // An item is built at its closing tag from the most recently read values.
+                        // An item is built at its closing tag, and its values are cleared so that
+                        // an element the next item lacks is not taken from this one.
                         if (xmlReader.NodeType == XmlNodeType.EndElement)
                         {
                             if (xmlReader.Name.Equals("item", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 rssItem = new RSSItem(title, link, description, category, publishDate, comments, commentsRssFeed, commentEntryForm);
                                 itemCollection.Add(rssItem);
+                                title = description = category = null;
+                                link = commentsRssFeed = commentEntryForm = null;
+                                publishDate = DateTime.MinValue;
+                                comments = 0;
                             }
                         }                        
                     }
