@@ -60,8 +60,8 @@ namespace SpacesRssHelper
             {
                 // When "</div>" occurs after position 0, the text from index 5 up to that tag is
                 // returned. For example, "<div>Hello</div>" gives IndexOf 10, then Substring(5, 5)
-                // = "Hello". In all other cases the whole description is returned.
-                int excerptLength = description_.IndexOf("</div>");
+                // = "Hello". In all other cases the whole description, or null, is returned.
+                int excerptLength = description_ == null ? -1 : description_.IndexOf("</div>");
                 if (excerptLength > 0)
                 {
                     return description_.Substring(5, (excerptLength - 5));
@@ -168,14 +168,16 @@ namespace SpacesRssHelper
 	            return null;
             }
             
+            HttpWebResponse response = null;
+            XmlReader xmlReader = null;
 			try
         	{
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(commentsRssFeed_);
                 // Same three-second limit as the main feed request.
                 request.Timeout = 3000;
 
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                XmlReader xmlReader = XmlReader.Create(response.GetResponseStream());
+                response = (HttpWebResponse)request.GetResponse();
+                xmlReader = XmlReader.Create(response.GetResponseStream());
                 // Starts at the first item, so the channel's own title is not read as a comment
                 // title.
                 xmlReader.ReadToDescendant("item");
@@ -200,22 +202,24 @@ namespace SpacesRssHelper
                                 author = xmlReader.ReadString();
                                 break;
                             case "pubdate":
-                                // Parsed with the current culture, as for the main feed's dates.
-                                publishDate = Convert.ToDateTime(xmlReader.ReadString(), CultureInfo.CurrentCulture);
+                                // Read with the invariant culture, as for the main feed's dates.
+                                publishDate = Convert.ToDateTime(xmlReader.ReadString(), CultureInfo.InvariantCulture);
                                 break;
                             case "live:commentbody":
                                 comment = xmlReader.ReadString();
                                 break;
                         }
                     }
-                    // A comment is built at each closing item tag from the most recently read
-                    // values.
+                    // A comment is built at each closing item tag, and its values are cleared so
+                    // that an element the next comment lacks is not taken from this one.
                     if (xmlReader.NodeType == XmlNodeType.EndElement)
                     {
                         if (xmlReader.Name.Equals("item", StringComparison.CurrentCultureIgnoreCase))
                         {
                             rssComment = new RSSItemComment(title, author, publishDate, comment);
                             commentCollection.Add(rssComment);
+                            title = author = comment = null;
+                            publishDate = DateTime.MinValue;
                         }
                     }                        
                 }
@@ -228,6 +232,11 @@ namespace SpacesRssHelper
             { 
 			return null;
 			}
+            finally
+            {
+                if (xmlReader != null) xmlReader.Close();
+                if (response != null) response.Close();
+            }
         }
 		#endregion
 	}

@@ -114,7 +114,7 @@ namespace SpacesRssHelper
         #endregion
 
         #region Private Fields #################################################################################################
-        private static HttpContext currentContext_ = HttpContext.Current; 
+        private static HttpContext currentContext_ { get { return HttpContext.Current; } }
         #endregion
 
         #region Constructors ###################################################################################################
@@ -165,7 +165,7 @@ namespace SpacesRssHelper
             // itemUrl must be an absolute URL in the same form. Returns null when no item matches.
             foreach(RSSItem rssItem in rssItems_)
             {
-                if(rssItem.Link.AbsoluteUri.Equals(itemUrl, StringComparison.CurrentCultureIgnoreCase))
+                if(rssItem.Link != null && rssItem.Link.AbsoluteUri.Equals(itemUrl, StringComparison.CurrentCultureIgnoreCase))
                 {
                     item = rssItem;
                     break;
@@ -202,7 +202,7 @@ namespace SpacesRssHelper
             int postCount = 0;
             foreach (RSSItem rssItem in rssItems_)
             {
-                if (rssItem.Category.Equals(categoryName, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(rssItem.Category, categoryName, StringComparison.CurrentCultureIgnoreCase))
                 {
                     postCount ++;
                 }
@@ -219,7 +219,7 @@ namespace SpacesRssHelper
             Collection<RSSItem> itemCollection = new Collection<RSSItem>();
             foreach (RSSItem rssItem in rssItems_)
             {
-                if (rssItem.Category.Equals(categoryName, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(rssItem.Category, categoryName, StringComparison.CurrentCultureIgnoreCase))
                 {
                     itemCollection.Add(rssItem);
                 }
@@ -244,14 +244,16 @@ namespace SpacesRssHelper
             }
             else
             {
+                HttpWebResponse response = null;
+                XmlReader xmlReader = null;
                 try
                 {
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(feedUri);
                     // Timeout is in milliseconds, so 3000 gives the request three seconds.
                     request.Timeout = 3000;
 
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                    XmlReader xmlReader = XmlReader.Create(response.GetResponseStream());
+                    response = (HttpWebResponse)request.GetResponse();
+                    xmlReader = XmlReader.Create(response.GetResponseStream());
                     // Skips ahead to the first item, so the channel-level title, link and
                     // description are never taken as item values.
                     xmlReader.ReadToDescendant("item");
@@ -289,9 +291,9 @@ namespace SpacesRssHelper
                                     category = xmlReader.ReadString();
                                     break;
                                 case "pubdate":
-                                    // Parsing uses the current culture, so the server's culture
-                                    // settings decide how the date text is read.
-                                    publishDate = Convert.ToDateTime(xmlReader.ReadString(), CultureInfo.CurrentCulture);
+                                    // RSS dates are in English whatever the server's culture, so
+                                    // they are read with the invariant culture.
+                                    publishDate = Convert.ToDateTime(xmlReader.ReadString(), CultureInfo.InvariantCulture);
                                     break;
                                 case "slash:comments":
                                     comments = Convert.ToInt16(xmlReader.ReadString(), CultureInfo.CurrentCulture);
@@ -331,6 +333,11 @@ namespace SpacesRssHelper
                 }
                 catch 
                 {
+                }
+                finally
+                {
+                    if (xmlReader != null) xmlReader.Close();
+                    if (response != null) response.Close();
                 }
             }
             return rssFeed;

@@ -1,7 +1,10 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
 using SpacesRssExample;
 using SpacesRssHelper;
 using SpacesRssHelper.Enums;
@@ -65,6 +68,54 @@ namespace SpacesRssHelper.Tests
             object comments = fixture_.Host.Run(args => string.Join("\n", RSSFeed.GetFeed("alice", FeedType.Blog, 24).RSSItems[0].GetItemComments()
                 .Select(c => string.Join("|", c.AuthorName, c.AuthorEmail, c.CommentDate.ToUniversalTime().ToString("s"), c.Comment))), null);
             Assert.Equal("Bob|bob@example.com|2026-08-02T09:00:00|Which tram did you take?\nCarol|carol@example.com|2026-08-02T12:45:00|Those tarts are the best.", comments);
+        }
+
+        [Fact]
+        public void GetItemComments_TakesNoValueFromThePreviousComment()
+        {
+            object dave = fixture_.Host.Run(args =>
+            {
+                RSSItemComment comment = RSSFeed.GetFeed("alice", FeedType.Blog, 24).RSSItems[2].GetItemComments()[1];
+                return comment.AuthorName + "|" + comment.AuthorEmail;
+            }, null);
+            Assert.Equal("Dave|", dave);
+        }
+
+        [Fact]
+        public void Dates_AreReadUnderAServerCultureOtherThanEnglish()
+        {
+            object dates = fixture_.Host.Run(args =>
+            {
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+                try
+                {
+                    HttpContext.Current.Cache.Remove("http://alice.spaces.live.com/blog/feed.rss");
+                    RSSItem item = RSSFeed.GetFeed("alice", FeedType.Blog, 24).RSSItems[0];
+                    return new[] { item.PublishDate.ToUniversalTime(), item.GetItemComments()[0].CommentDate.ToUniversalTime() };
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+            }, null);
+            Assert.Equal(new[] { new DateTime(2026, 8, 1, 10, 0, 0), new DateTime(2026, 8, 2, 9, 0, 0) }, dates);
+        }
+
+        [Fact]
+        public void AReadThatFailsLetsGoOfItsConnection()
+        {
+            // Two reads from one host that held their connections would stop the next read from it.
+            object read = fixture_.Host.Run(args =>
+            {
+                RSSItem good = new RSSItem("good", null, null, null, DateTime.MinValue, 0, new Uri("http://carol.spaces.live.com/feed.rss"), null);
+                RSSItem broken = new RSSItem("broken", null, null, null, DateTime.MinValue, 0, new Uri("http://carol.spaces.live.com/blog/feed.rss"), null);
+                bool failed = RSSFeed.GetFeed("carol", FeedType.Blog, 24) == null & RSSFeed.GetFeed("carol", FeedType.Blog, 24) == null;
+                bool afterFeeds = good.GetItemComments() != null;
+                failed &= broken.GetItemComments() == null & broken.GetItemComments() == null;
+                return failed + "|" + afterFeeds + "|" + (good.GetItemComments() != null);
+            }, null);
+            Assert.Equal("True|True|True", read);
         }
 
         [Fact]

@@ -59,6 +59,20 @@ namespace SpacesRssHelper.Tests
         }
 
         [Fact]
+        public void Lookups_PassOverAnItemWithNoCategoryDescriptionOrLink()
+        {
+            RSSFeed feed = new RSSFeed("carol", FeedType.Blog, new Collection<RSSItem>
+            {
+                new RSSItem("bare", null, null, null, DateTime.MinValue, 0, null, null),
+                Item("a", "Travel", "x"),
+            });
+            Assert.Null(feed.RSSItems[0].Excerpt);
+            Assert.Equal(1, feed.GetCategoryPostCount("TRAVEL"));
+            Assert.Equal(new[] { "a" }, feed.GetCategoryRSSItems("TRAVEL").Select(i => i.Title));
+            Assert.Equal("a", feed.GetFeedItem("http://alice.spaces.live.com/blog/a.aspx").Title);
+        }
+
+        [Fact]
         public void GetItemComments_IsNullWithoutACommentsFeed()
         {
             Assert.Null(Feed.RSSItems[0].GetItemComments());
