@@ -183,7 +183,6 @@ namespace SpacesRssHelper
                 xmlReader.ReadToDescendant("item");
                 Collection<RSSItemComment> commentCollection = new Collection<RSSItemComment>();
 
-                RSSItemComment rssComment;
                 string title = null;
                 string author = null;
                 DateTime publishDate = DateTime.MinValue;
@@ -216,8 +215,7 @@ namespace SpacesRssHelper
                     {
                         if (xmlReader.Name.Equals("item", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            rssComment = new RSSItemComment(title, author, publishDate, comment);
-                            commentCollection.Add(rssComment);
+                            commentCollection.Add(new RSSItemComment(title, author, publishDate, comment));
                             title = author = comment = null;
                             publishDate = DateTime.MinValue;
                         }

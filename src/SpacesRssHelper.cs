@@ -259,7 +259,6 @@ namespace SpacesRssHelper
                     xmlReader.ReadToDescendant("item");
                     Collection<RSSItem> itemCollection = new Collection<RSSItem>();
 
-                    RSSItem rssItem;
                     string title = null;
                     Uri link = null;
                     string description = null;
@@ -312,8 +311,7 @@ namespace SpacesRssHelper
                         {
                             if (xmlReader.Name.Equals("item", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                rssItem = new RSSItem(title, link, description, category, publishDate, comments, commentsRssFeed, commentEntryForm);
-                                itemCollection.Add(rssItem);
+                                itemCollection.Add(new RSSItem(title, link, description, category, publishDate, comments, commentsRssFeed, commentEntryForm));
                                 title = description = category = null;
                                 link = commentsRssFeed = commentEntryForm = null;
                                 publishDate = DateTime.MinValue;
